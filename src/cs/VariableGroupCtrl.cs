@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.EditorInput;
 using Autodesk.Windows;
 using Autodesk.Windows.Forms;
 using Autodesk.Windows.Themes;
@@ -749,7 +747,7 @@ namespace Autodesk.AutoCAD.CalculatorUI
                         // first delete the old variable - this should always succeed
                         if (CalcControl.UIRemovedGlobal(((AcCalcVarItem)mSelectedNode.Tag).mName))
                         {
-                            mVarTree.Nodes.Remove(mSelectedNode);
+                            mSelectedNode.Remove();
                             mSelectedNode = null;
                         }
                         else
@@ -881,7 +879,7 @@ namespace Autodesk.AutoCAD.CalculatorUI
 
 					if (CalcControl.UIRemovedGlobal(mSelectedNode.Text))
 					{
-						mVarTree.Nodes.Remove(mSelectedNode);
+						mSelectedNode.Remove();
 						mVarTree.AutoHeight();
 
 						mSelectedNode = null;

@@ -35,7 +35,7 @@ namespace Autodesk.AutoCAD.CalculatorUI
 		{
             int newMoveTo = 0;
             //query the parent (CalculatorControl) for valid sizes
-             if ((newMoveTo = ((CalculatorControl.ZalriToCalcCtrl)Parent).HistoryResizeAmount(e.Y)) > 0) 
+             if ((newMoveTo = ((CalculatorControl.AcCalcCalcCtrl)Parent).HistoryResizeAmount(e.Y)) > 0) 
             {
                 if (e.Y != newMoveTo)
                 {
@@ -52,7 +52,7 @@ namespace Autodesk.AutoCAD.CalculatorUI
 		//handle final size recalculation
 		private void SplitterLocationChanged(object sender, SplitterEventArgs e)
 		{
-			((CalculatorControl.ZalriToCalcCtrl)Parent).UpdateControlSizes();
+			((CalculatorControl.AcCalcCalcCtrl)Parent).UpdateControlSizes();
 		}
  
 	}
