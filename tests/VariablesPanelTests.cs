@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.CalculatorUI.CalculatorControl;
 using Autodesk.Windows;
@@ -51,7 +52,7 @@ namespace Autodesk.AutoCAD.CalculatorUI.Tests
 		public void Dispose()
 		{
 			mTimer.Dispose();
-			mHost.Dispose();
+			mHost?.Dispose();
 		}
 
 		private static void AddVar(string sName, string sValue, AcCalcVarItem.varType type, string sCat)
@@ -83,6 +84,11 @@ namespace Autodesk.AutoCAD.CalculatorUI.Tests
 		{
 			AcCalcVarCat cat;
 			return AcCalcCalcCtrl.UIData.VarData.FindVariable(sName, out cat);
+		}
+
+		private static AcCalcVarCat Category(string sName)
+		{
+			return AcCalcCalcCtrl.UIData.VarData.FindCategory(sName);
 		}
 
 		private TreeNode Node(string sCat, string sVar = null)
@@ -138,7 +144,7 @@ namespace Autodesk.AutoCAD.CalculatorUI.Tests
 			Assert.Same(mHost, calc.Host);
 			Assert.Single(Find<ListBox>(calc));
 			Assert.Contains(Find<Label>(mGroup), l => l.Text == "Variables");
-			Assert.Equal(1, mTree.Nodes.Count);
+			Assert.Single(mTree.Nodes);
 		}
 
 		[Fact]
@@ -157,6 +163,7 @@ namespace Autodesk.AutoCAD.CalculatorUI.Tests
 			Assert.Equal(1, Node("Numbers", "f").ImageIndex);
 			Assert.Equal("Name: Sample variables\r\nDescription: ", Node("Sample variables").ToolTipText);
 			Assert.Equal(4, mTree.ImageList.Images.Count);
+			Assert.Equal(5 * mTree.ItemHeight + 4, mTree.Height);
 		}
 
 		[Fact]
@@ -204,6 +211,236 @@ namespace Autodesk.AutoCAD.CalculatorUI.Tests
 
 			Assert.NotNull(AcCalcCalcCtrl.UIData.VarData.FindCategory("New Category2"));
 			Assert.True(Node("New Category2").IsEditing);
+		}
+
+		[Fact]
+		public void EditChangesAVariableInPlaceOrMovesIt()
+		{
+			Open();
+			AcCalcVarItem x = Var("x");
+			Select("Numbers", "x");
+			Answer(OK<VariableDialog>(d => { d.VariableValue = "3*3"; d.VariableDescription = "nine"; }));
+			Header("Edit Variable...").PerformClick();
+
+			Assert.Equal("9", x.msValue);
+			Assert.Equal("Value: 9\r\nType: Constant\r\nDescription: nine", Node("Numbers", "x").ToolTipText);
+
+			Answer(OK<VariableDialog>(d => { d.VariableName = "y"; d.VariableCategory = "Other"; }));
+			Menu(Item.eEdit);
+			Assert.Null(Var("x"));
+			Assert.Null(Node("Numbers", "x"));
+			Assert.Equal("9", Var("y").msValue);
+			Assert.NotNull(Node("Other", "y"));
+		}
+
+		[Fact]
+		public void EditCategoryRenamesItUnlessTheNameIsInUse()
+		{
+			AddVar("g", "7", AcCalcVarItem.varType.constant, "Other");
+			Open();
+			Select("Numbers");
+			Answer(OK<CategoryDialog>(d => d.CategoryName = "Other"), Reply(DialogResult.OK),
+				   OK<CategoryDialog>(d => { d.CategoryName = "Values"; d.CategoryDescription = "mine"; }));
+			Menu(Item.eEdit);
+			Menu(Item.eEdit);
+
+			Assert.Equal(new[] { "Category Definition", "Name Already Exists", "Category Definition" }, mSeen);
+			Assert.Equal("mine", Category("Values").msDescription);
+			Assert.Equal(2, Category("Values").mVarItems.Count);
+			Assert.Null(Category("Numbers"));
+			Assert.Equal(new[] { "Values", "Other" }, mTree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+		}
+
+		[Fact]
+		public void RenameRefusesBadEmptyOrUsedNamesAndEditsAgain()
+		{
+			Open();
+			TreeNode x = Node("Numbers", "x");
+			Answer(Reply(DialogResult.OK), Reply(DialogResult.OK), Reply(DialogResult.OK));
+			Rename(x, "a b");
+			Rename(x, "f");
+			Rename(x, "");
+
+			Assert.Equal(new[] { "Invalid Name", "Name Already Exists", "Empty Name" }, mSeen);
+			Assert.True(x.IsEditing);
+			Rename(x, "y");
+			Assert.Null(Var("x"));
+			Assert.Equal("2", Var("y").msValue);
+			Assert.Equal("y", x.Text);
+
+			Rename(Node("Numbers"), "Values");
+			Assert.Equal(2, Category("Values").mVarItems.Count);
+		}
+
+		[Fact]
+		public void DeleteRemovesVariablesAndAsksBeforeAFullCategory()
+		{
+			AddVar("c", "1", AcCalcVarItem.varType.constant, "#Command line defined");
+			Category("#Command line defined").CLIDefined = true;
+			Open();
+			Select("Numbers", "x");
+			Header("Delete").PerformClick();
+			Assert.Null(Var("x"));
+			Assert.Null(Node("Numbers", "x"));
+
+			Select("Numbers");
+			Answer(Reply(DialogResult.No), Reply(DialogResult.Yes));
+			Menu(Item.eDelete);
+			Assert.NotNull(Node("Numbers"));
+			Menu(Item.eDelete);
+			Assert.Null(Node("Numbers"));
+			Assert.Null(Var("f"));
+			Assert.Equal(new[] { "Confirm Deletion", "Confirm Deletion" }, mSeen);
+
+			// a command line category goes with its last variable
+			Select("Command line defined", "c");
+			Menu(Item.eDelete);
+			Assert.Empty(mTree.Nodes);
+		}
+
+		[Fact]
+		public void ReturnPutsTheValueAtTheInputCaret()
+		{
+			Open();
+			TextBox input = Find<TextBox>(mHost).Single(t => t.Parent is AcCalcCalcCtrl);
+			Select("Numbers", "x");
+			Header("Return Variable to Input Area").PerformClick();
+			input.SelectionStart = 0;
+			Select("Numbers", "f");
+			Menu(Item.eReturn);
+			typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mTree, new object[] { EventArgs.Empty });
+
+			Assert.Equal("x+1x+12", input.Text);
+		}
+
+		[Fact]
+		public void TitleBarButtonsAndMenuFollowTheSelection()
+		{
+			Open();
+			Func<bool[]> buttons = () => new[] { "Edit Variable...", "Delete", "Return Variable to Input Area" }.Select(s => Header(s).Enabled).ToArray();
+			Assert.Equal(new[] { false, false, false }, buttons());
+			Select("Numbers", "x");
+			Assert.Equal(new[] { true, true, true }, buttons());
+			Select("Numbers");
+			Assert.Equal(new[] { false, true, false }, buttons());
+
+			foreach (TreeNode node in new[] { Node("Numbers"), Node("Numbers", "x") })
+			{
+				mGroup.HandleMouseDown(mTree, new MouseEventArgs(MouseButtons.Right, 1, node.Bounds.X + 2, node.Bounds.Y + 2, 0));
+				Assert.Equal(node.Parent != null, mTree.ContextMenu.MenuItems[(int)Item.eReturn].Enabled);
+			}
+		}
+
+		[Fact]
+		public void CollapseHidesTheTreeAndTurnsButtonsOff()
+		{
+			Open();
+			Select("Numbers", "x");
+			int nHeight = mGroup.Height;
+			Header("-").PerformClick();
+
+			Assert.True(mGroup.Minimized);
+			Assert.False(mTree.Visible);
+			Assert.True(mGroup.Height < nHeight);
+			Assert.False(Header("New Variable...").Enabled);
+			Assert.False(Header("Edit Variable...").Enabled);
+
+			Header("+").PerformClick();
+			Assert.False(mGroup.Minimized);
+			Assert.Equal(nHeight, mGroup.Height);
+			Assert.True(Header("Edit Variable...").Enabled);
+		}
+
+		[Fact]
+		public void TreeFollowsThePaletteTheme()
+		{
+			PaletteTheme dark = ThemeManager.PaletteSettings.CurrentTheme;
+			PaletteTheme light = new PaletteTheme(PaletteThemeDefaults.LightOverallColor);
+			Open();
+			Assert.Equal(dark.PaletteTabBackgroundColor, mTree.BackColor);
+			try
+			{
+				ThemeManager.PaletteSettings.CurrentTheme = light;
+				Assert.Equal(light.PaletteTabBackgroundColor, mTree.BackColor);
+				Assert.Equal(light.PaletteTextActiveColor, mTree.ForeColor);
+			}
+			finally
+			{
+				ThemeManager.PaletteSettings.CurrentTheme = dark;
+			}
+		}
+
+		[Fact]
+		public void OtherHostsKeepTheLightTheme()
+		{
+			Color light = new PaletteTheme(PaletteThemeDefaults.LightOverallColor).PaletteTabBackgroundColor;
+			Open(new Form());
+			Assert.Equal(light, mTree.BackColor);
+			mGroup.ThemeChanged(null);
+			Assert.Equal(light, mTree.BackColor);
+		}
+
+		[Fact]
+		public void KeepsFocusWhileALabelIsEditedAndScalesHeaderImages()
+		{
+			Open();
+			Assert.False(mGroup.KeepFocus());
+			Select("Numbers", "x");
+			Menu(Item.eRename);
+			Assert.True(mGroup.KeepFocus());
+			Header("-").PerformClick();
+			Assert.False(mGroup.KeepFocus());
+
+			Button newVar = Header("New Variable...");
+			Size size = newVar.Image.Size;
+			mGroup.Scale(new SizeF(2, 2));
+			Assert.Equal(new Size(size.Width * 2, size.Height * 2), newVar.Image.Size);
+		}
+
+		[Fact]
+		public void SplitterMovesStayWithinTheLimitsOfTheHistory()
+		{
+			Open();
+			AcCalcCalcCtrl calc = Find<AcCalcCalcCtrl>(mHost).Single();
+			CalculatorSplitter splitter = Find<CalculatorSplitter>(calc).Single();
+			int nMax = calc.HistoryResizeAmount(int.MaxValue);
+			Assert.InRange(nMax, 41, calc.Height - 41);
+			Assert.Equal(40, calc.HistoryResizeAmount(0));
+			Assert.Equal(100, calc.HistoryResizeAmount(100));
+
+			int nMovedTo = 0;
+			splitter.SplitterMoving += (sender, e) => nMovedTo = e.SplitY;
+			MethodInfo moving = typeof(Splitter).GetMethod("OnSplitterMoving", BindingFlags.NonPublic | BindingFlags.Instance);
+			moving.Invoke(splitter, new object[] { new SplitterEventArgs(0, 5000, 0, 5000) });
+			Assert.Equal(nMax, nMovedTo);
+			splitter.SplitPosition = 5000;
+			Assert.Equal(nMax, Find<GroupsPane>(calc).Single().Height);
+
+			// no room for both: the move is refused
+			mHost.ClientSize = new Size(300, 100);
+			moving.Invoke(splitter, new object[] { new SplitterEventArgs(0, 60, 0, 60) });
+			Assert.Equal(nMax, nMovedTo);
+		}
+
+		[Fact]
+		public void NamesWithReservedCharactersAreRefused()
+		{
+			Open();
+			Answer(Reply(DialogResult.OK), Reply(DialogResult.OK));
+			Assert.False(mGroup.ValidateVariableName("a-b"));
+			Assert.True(mGroup.ValidateVariableName("a_b"));
+			Assert.False(mGroup.ValidateCategoryName("a.b"));
+			Assert.True(mGroup.ValidateCategoryName("a b"));
+			Assert.Equal(new[] { "Invalid Name", "Invalid Name" }, mSeen);
+		}
+
+		[Fact]
+		public void ResourceKeysGiveTheirTextAndOtherTextStays()
+		{
+			Assert.Equal("Name Already Exists", ResHandler.GetResStringByName("#AlreadyExistsTitleBar"));
+			Assert.Equal("New Category", ResHandler.GetResStringByName("#New Category"));
+			Assert.Equal("my #1", ResHandler.GetResStringByName("my #1"));
+			Assert.Null(ResHandler.GetResStringByName(null));
 		}
 	}
 }
