@@ -294,7 +294,7 @@ namespace Autodesk.AutoCAD.CalculatorUI
 					{
 						pParentCat = new TreeNode(sCatName);
 						pParentCat.Tag = cat;
-						int nNewIdx = mVarTree.Nodes.Add(pParentCat);
+						mVarTree.Nodes.Add(pParentCat);
 						mVarTree.AutoHeight();
 						break;
 					}
@@ -935,7 +935,7 @@ namespace Autodesk.AutoCAD.CalculatorUI
 
 			TreeNode catNode = new TreeNode(cat.mName);
 			catNode.Tag = cat;
-			int nNewIdx = mVarTree.Nodes.Add(catNode);
+			mVarTree.Nodes.Add(catNode);
 
 			mVarTree.AutoHeight();
 
@@ -982,7 +982,7 @@ namespace Autodesk.AutoCAD.CalculatorUI
         {
             try
             {
-                mSelectedNode = (TreeNode)mVarTree.GetNodeAt(e.X, e.Y);
+                mSelectedNode = mVarTree.GetNodeAt(e.X, e.Y);
                 if (mSelectedNode != null && mSelectedNode.Tag != null)
                 {
                     if (mSelectedNode.Tag.GetType() == typeof(AcCalcVarItem))
